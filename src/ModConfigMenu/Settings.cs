@@ -3,7 +3,6 @@ using BelneTro.SotfCommon;
 using BepInEx;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
-using BepInEx.Core.Logging.Interpolation;
 using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
 using ModConfigMenu.Logic;
