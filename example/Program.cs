@@ -49,7 +49,8 @@ void Run(string command, string rest)
             break;
         case "show":
             Show(GameMenu.Canvas, 0);
-            Console.WriteLine("tip: " + OneLine(Find("TooltipPanel/Text").GetComponent<TMP_Text>().text));
+            var tip = Active(GameMenu.Canvas).FirstOrDefault(t => t.name == "Text" && t.parent.name == "TooltipPanel");
+            Console.WriteLine("tip: " + OneLine(tip?.GetComponent<TMP_Text>().text));
             break;
         case "click":
             var target = Find(rest);
@@ -191,7 +192,7 @@ static IEnumerable<string> Texts(Transform t)
 {
     foreach (var text in t.GetComponents<TMP_Text>().Where(x => x.enabled))
     {
-        yield return $"\"{OneLine(text.text)}\"";
+        yield return $"\"{OneLine(text.text)}\"" + (text.color.a < 1f ? $" greyed {text.color.a.ToString(CultureInfo.InvariantCulture)}" : "");
     }
     foreach (var d in t.GetComponents<TMP_Dropdown>().Where(d => d.options.Count > 0))
     {
@@ -204,6 +205,10 @@ static IEnumerable<string> Texts(Transform t)
     foreach (var f in t.GetComponents<TMP_InputField>())
     {
         yield return $"[{OneLine(f.text)}]";
+    }
+    if (EventSystem.current.currentSelectedGameObject == t.gameObject)
+    {
+        yield return "highlighted";
     }
     if (t.GetComponents<Selectable>().Any(s => !s.interactable))
     {
