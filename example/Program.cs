@@ -152,12 +152,12 @@ static (string Target, string Value) Split(string rest) => (rest[..rest.LastInde
 static T Control<T>(string target) where T : Component =>
     Find(target).GetComponentInChildren<T>() ?? throw new InvalidOperationException($"no {typeof(T).Name} at '{target}'");
 
-// The first active object whose name, or path of names, ends with the target; failing that, the first whose text holds it.
+// The first active object whose name (a copy's without its "(Clone)"), or path of names, ends with the target; failing that, the first whose text holds it.
 static GameObject Find(string target)
 {
     var path = target.Split('/');
     var shown = Active(GameMenu.Canvas).ToList();
-    return shown.FirstOrDefault(t => Enumerable.Range(0, path.Length).All(i => Up(t, path.Length - 1 - i)?.name == path[i]))?.gameObject
+    return shown.FirstOrDefault(t => Enumerable.Range(0, path.Length).All(i => Up(t, path.Length - 1 - i)?.name.Replace("(Clone)", "") == path[i]))?.gameObject
         ?? shown.FirstOrDefault(t => Texts(t).Any(s => s.Contains(target)))?.gameObject
         ?? throw new InvalidOperationException($"nothing shown at '{target}'");
 }

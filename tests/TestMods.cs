@@ -5,6 +5,14 @@ using UnityEngine;
 
 namespace ModConfigMenu.Tests;
 
+[Flags]
+public enum Parts
+{
+    Head = 1,
+    Body = 2,
+    Legs = 4
+}
+
 public enum Mode
 {
     Calm,
@@ -25,12 +33,13 @@ public class TestMod : BasePlugin
         Config.Bind("General", "Speed", 1f, "How fast. Advised: 0.5 to 3, step 0.5");
         Config.Bind("General", "Jump", KeyCode.Space, "Jump key.");
         Config.Bind("General", "Menu", new KeyboardShortcut(KeyCode.F8), "Opens the menu.");
+        Config.Bind("General", "Parts", Parts.Head | Parts.Body, "Parts shown.");
         Config.Bind("General", "Greeting", "Hello", new ConfigDescription("Said at start.", null, "ReloadSave"));
         foreach (var cheat in new[] { "Fly", "Swim", "Dig", "Glow", "Hide", "Heal" })
         {
             Config.Bind("Cheats", cheat, false, "Cheat.");
         }
-        Config.Bind("Game", "Difficulty", 1f, new ConfigDescription("Enemy strength. Advised: 0 to 4", null, "HostDecides"));
+        Config.Bind("Game", "Difficulty", 1f, new ConfigDescription("Enemy strength.", null, "HostDecides"));
         Config.Bind("Game", "Friendly", false, new ConfigDescription("Friendly fire.", null, "HostDecides"));
     }
 }
