@@ -319,6 +319,10 @@ namespace BepInEx.Configuration
                     SettingChanged = handlers;
                 }
             }
+            if (SaveOnConfigSet)
+            {
+                Save();
+            }
             return entry;
         }
 
