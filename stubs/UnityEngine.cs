@@ -367,9 +367,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> Roots = new();
         private static readonly List<Object> Later = new();
 
-        /// <summary>The objects of the scene that have no parent.</summary>
-        public static IReadOnlyList<GameObject> RootObjects => Roots;
-
         internal static void DestroyLater(Object obj) => Later.Add(obj);
 
         /// <summary>One frame: Update of every enabled behaviour of an active object, the end-of-frame destroys, then time moves on.</summary>

@@ -209,9 +209,9 @@ namespace UnityEngine.EventSystems
 {
     public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) => EventSystem = eventSystem;
-
-        private EventSystem EventSystem { get; }
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
     }
 
     public class PointerEventData : BaseEventData

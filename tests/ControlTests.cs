@@ -7,9 +7,6 @@ public class ControlTests
 
     private static string Tip(string output) => output.Split('\n').Last(l => l.StartsWith("tip: "));
 
-    private static List<string> LastScreen(string output) =>
-        output.Split("Canvas\n").Last().Split('\n').Select(l => l.Trim()).ToList();
-
     [Fact]
     public void YesNoIsStoredSavedAndReported()
     {
@@ -18,9 +15,9 @@ public class ControlTests
 
         Assert.Equal("false", game.Value("test.mod", "General", "Enabled"));
         Assert.Equal("tip: Enabled = false | Saved to test.mod.cfg | Takes effect after restarting the game.", Tip(output));
-        Assert.Contains("Label \"* Enabled (restart the game)\"", LastScreen(output));
-        Assert.Contains("Title \"[-] * General\"", LastScreen(output));
-        Assert.Contains("Label \"> * Test Mod 1.2.3\"", LastScreen(output));
+        Assert.Contains("Label \"* Enabled (restart the game)\"", Game.LastScreen(output));
+        Assert.Contains("Title \"[-] * General\"", Game.LastScreen(output));
+        Assert.Contains("Label \"> * Test Mod 1.2.3\"", Game.LastScreen(output));
 
         game.Run([.. Open, "click Enabled/Control/RightButton"]);
         Assert.Equal("true", game.Value("test.mod", "General", "Enabled"));
@@ -36,7 +33,7 @@ public class ControlTests
 
         var output = game.Run([.. Open, "click Mode/Control/LeftButton", "show"]);
         Assert.Equal("Wild", game.Value("test.mod", "General", "Mode"));
-        Assert.Contains("Dropdown [High]", LastScreen(output).Skip(LastScreen(output).IndexOf("Label \"* Quality\"")).Take(4));
+        Assert.Contains("Dropdown [High]", Game.LastScreen(output).Skip(Game.LastScreen(output).IndexOf("Label \"* Quality\"")).Take(4));
     }
 
     [Fact]
@@ -50,7 +47,7 @@ public class ControlTests
 
         var output = game.Run([.. Open, "type Difficulty 7.5", "show"]);
         Assert.Equal("7.5", game.Value("test.mod", "Game", "Difficulty"));
-        Assert.Contains("Slider = 7.5", LastScreen(output));
+        Assert.Contains("Slider = 7.5", Game.LastScreen(output));
     }
 
     [Fact]
@@ -62,7 +59,7 @@ public class ControlTests
 
         Assert.Equal("tip: Value refused, kept", Tip(output));
         Assert.Equal("2", game.Value("test.mod", "General", "Speed"));
-        Assert.Contains("ChatField(Clone) [2]", LastScreen(output));
+        Assert.Contains("ChatField(Clone) [2]", Game.LastScreen(output));
     }
 
     [Fact]
@@ -109,7 +106,7 @@ public class ControlTests
         var output = game.Run([.. Open, "click Fly", "click Check all", "show"]);
 
         Assert.Equal("tip: Settings changed: 5 | Saved to test.mod.cfg", Tip(output));
-        Assert.Contains("Label \"* [X] Heal\"", LastScreen(output));
+        Assert.Contains("Label \"* [X] Heal\"", Game.LastScreen(output));
         foreach (var box in new[] { "Fly", "Swim", "Dig", "Glow", "Hide", "Heal" })
         {
             Assert.Equal("true", game.Value("test.mod", "Cheats", box));

@@ -62,5 +62,9 @@ internal sealed class Game : IDisposable
         return output + error.Result;
     }
 
+    /// <summary>The trimmed lines of the last screen that show printed.</summary>
+    public static List<string> LastScreen(string output) =>
+        output.Split("Canvas\n").Last().Split('\n').Select(l => l.Trim()).ToList();
+
     public void Dispose() => Directory.Delete(Folder, true);
 }

@@ -48,7 +48,7 @@ public class MultiplayerTests
             "lobby join 100 7", "frames 30", "click galteno.sotf.modconfigmenu", "choose HostDecides 0", "frames 30", "click test.mod", "hover Friendly", "show"]);
 
         Assert.Contains("your own values of 2 settings are back", output);
-        Assert.Contains("Label \"Friendly\"", output.Split("Canvas\n").Last().Split('\n').Select(l => l.Trim()));
+        Assert.Contains("Label \"Friendly\"", Game.LastScreen(output));
         Assert.Equal("false", game.Value("test.mod", "Game", "Friendly"));
     }
 }

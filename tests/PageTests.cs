@@ -5,15 +5,11 @@ public class PageTests
 {
     private static readonly string[] Open = ["settings", "click ModConfigMenu_Tab"];
 
-    /// <summary>The lines of the last screen printed by show, trimmed.</summary>
-    private static List<string> Screen(string output) =>
-        output.Split('\n')[output.Split('\n').ToList().FindLastIndex(l => l == "Canvas")..].Select(l => l.Trim()).ToList();
-
     [Fact]
     public void ModsTabComesOnceAfterTheLastGameTab()
     {
         using var game = new Game();
-        var screen = Screen(game.Run("settings", "close", "settings", "show"));
+        var screen = Game.LastScreen(game.Run("settings", "close", "settings", "show"));
 
         var tabs = screen.SkipWhile(l => l != "TitlePanel").Skip(1).Where(l => !l.StartsWith("Text")).Take(5).ToList();
         Assert.Equal(["Gameplay", "Video", "Controls", "ModConfigMenu_Tab", "Divider"], tabs);
@@ -25,7 +21,7 @@ public class PageTests
     {
         using var game = new Game();
         game.WriteConfig("galteno.sotf.modconfigmenu", "[General]\nTabPosition = 0\n[Texts]\nTabText = Extras\n");
-        var screen = Screen(game.Run("settings", "show"));
+        var screen = Game.LastScreen(game.Run("settings", "show"));
 
         Assert.Equal("ModConfigMenu_Tab", screen[screen.IndexOf("TitlePanel") + 1]);
         Assert.Equal("Text \"Extras\"", screen[screen.IndexOf("TitlePanel") + 2]);
@@ -55,7 +51,7 @@ public class PageTests
     {
         using var game = new Game(withMods: true);
         game.WriteConfig("test.mod", "[General]\nCount = 7\n");
-        var screen = Screen(game.Run([.. Open, "click test.mod", "hover test.empty", "show"]));
+        var screen = Game.LastScreen(game.Run([.. Open, "click test.mod", "hover test.empty", "show"]));
 
         Assert.Contains("Label \"Empty Mod 0.1.0\" greyed 0.5", screen);
         Assert.Contains("Label \"ModConfigMenu 0.4.9\"", screen);
@@ -68,7 +64,7 @@ public class PageTests
     {
         using var game = new Game(withMods: true);
         game.WriteConfig("galteno.sotf.modconfigmenu", "[Layout]\nModsWithoutSettings = Hidden\nShowVersions = false\n");
-        var screen = Screen(game.Run([.. Open, "show"]));
+        var screen = Game.LastScreen(game.Run([.. Open, "show"]));
 
         Assert.DoesNotContain("test.empty", screen);
         Assert.Contains("Label \"> * ModConfigMenu\"", screen);
@@ -84,7 +80,7 @@ public class PageTests
         var output = game.Run([.. Open, "click test.mod", "show", "click General", "show", "click General", "show"]);
         var screens = output.Split("Canvas\n");
 
-        var titles = Screen("Canvas\n" + screens[1]).Where(l => l.StartsWith("Title \"[")).ToList();
+        var titles = Game.LastScreen("Canvas\n" + screens[1]).Where(l => l.StartsWith("Title \"[")).ToList();
         Assert.Equal(["Title \"[-] Game\"", "Title \"[+] * General\"", "Title \"[-] Cheats\""], titles);
         Assert.DoesNotContain("Enabled", screens[1]);
         Assert.Contains("Label \"Enabled (restart the game)\"", screens[2]);
@@ -99,7 +95,7 @@ public class PageTests
     {
         using var game = new Game(withMods: true);
         game.WriteConfig("galteno.sotf.modconfigmenu", "[Layout]\nReadableNames = false\n");
-        var screen = Screen(game.Run(["locale fr-CA", .. Open, "click test.mod", "show"]));
+        var screen = Game.LastScreen(game.Run(["locale fr-CA", .. Open, "click test.mod", "show"]));
 
         Assert.Contains("Title \"[-] Général\"", screen);
         Assert.Contains("Label \"Activé (relancer le jeu)\"", screen);
@@ -108,7 +104,7 @@ public class PageTests
         Assert.Equal("tip: Test Mod 1.2.3 | test.mod | Un mod pour les tests.", screen[^2]);
 
         using var readable = new Game();
-        Assert.Contains("Label \"Tab position\"", Screen(readable.Run([.. Open, "show"])));
+        Assert.Contains("Label \"Tab position\"", Game.LastScreen(readable.Run([.. Open, "show"])));
     }
 
     [Fact]
@@ -116,7 +112,7 @@ public class PageTests
     {
         using var game = new Game(withMods: true);
         var output = game.Run([.. Open, "click test.mod", "key DownArrow", "key DownArrow", "show", "hover Speed", "show", "select Fly", "show"]);
-        var screens = output.Split("Canvas\n").Skip(1).Select(s => Screen("Canvas\n" + s)).ToList();
+        var screens = output.Split("Canvas\n").Skip(1).Select(s => Game.LastScreen("Canvas\n" + s)).ToList();
 
         Assert.Contains("test.empty highlighted", screens[0]);
         Assert.Equal("tip: Empty Mod 0.1.0 | test.empty | A mod for the tests. | This mod has no settings", screens[0][^2]);
@@ -128,7 +124,7 @@ public class PageTests
     public void EscapeLeavesThePageButNotThePauseMenu()
     {
         using var game = new Game();
-        var screen = Screen(game.Run([.. Open, "key Escape", "show"]));
+        var screen = Game.LastScreen(game.Run([.. Open, "key Escape", "show"]));
 
         Assert.Contains("PausePanel", screen);
         Assert.DoesNotContain("ModConfigMenu_Page", screen);
@@ -138,7 +134,7 @@ public class PageTests
     public void ClosingThePauseMenuClosesThePage()
     {
         using var game = new Game();
-        var screen = Screen(game.Run([.. Open, "close", "settings", "show"]));
+        var screen = Game.LastScreen(game.Run([.. Open, "close", "settings", "show"]));
 
         Assert.Contains("OptionsScreen", screen);
         Assert.DoesNotContain("ModConfigMenu_Page", screen);
@@ -148,7 +144,7 @@ public class PageTests
     public void OwnSettingChangedOnThePageAppliesAtOnce()
     {
         using var game = new Game(withMods: true);
-        var screen = Screen(game.Run([.. Open, "click galteno.sotf.modconfigmenu", "click Layout", "choose ModsWithoutSettings 1", "show"]));
+        var screen = Game.LastScreen(game.Run([.. Open, "click galteno.sotf.modconfigmenu", "click Layout", "choose ModsWithoutSettings 1", "show"]));
 
         Assert.DoesNotContain("test.empty", screen);
         Assert.Equal("Hidden", game.Value("galteno.sotf.modconfigmenu", "Layout", "ModsWithoutSettings"));
