@@ -154,5 +154,9 @@ public class ControlTests
 
         Assert.StartsWith("tip: Click again", Tip(output));
         Assert.Equal("8", game.Value("test.mod", "General", "Count"));
+
+        output = game.Run([.. Open, "click ResetButton", "click Check all", "click ResetButton", "show"]);
+        Assert.StartsWith("tip: Click again", Tip(output));
+        Assert.Equal("true", game.Value("test.mod", "Cheats", "Fly"));
     }
 }

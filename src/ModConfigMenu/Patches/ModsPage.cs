@@ -486,7 +486,7 @@ internal static class ModsPage
         if (_resetAllButton != null) SetButtonText(_resetAllButton,
             !string.IsNullOrEmpty(Plugin.ResetAllText.Value) ? Plugin.ResetAllText.Value
             : !string.IsNullOrEmpty(_gameResetText) ? _gameResetText!
-            : Texts.Get(null, "ResetAll"));
+            : Texts.Get(Plugin.LocaleCode, "ResetAll"));
     }
 
     // ---------------------------------------------------------------- list of mods
@@ -939,6 +939,8 @@ internal static class ModsPage
         CancelCapture();
         // the pattern also rules out a null shown mod
         if (_shown?.Config is not ConfigFile config) return;
+        // a change of the boxes disarms a pending reset-all, as any other change does
+        _resetArmed = false;
 
         // one save for all of them, a save per setting otherwise
         var touched = 0;
