@@ -170,41 +170,41 @@ public class Plugin : BasePlugin
         // to exist.
         TabText = Config.Bind("Texts", "TabText", "",
             "Text of the Mods tab in the game's Settings screen (pause menu and title screen). "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         DefaultText = Config.Bind("Texts", "DefaultText", "",
             "Text of the button that puts a setting back to its default value. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         PressKeyText = Config.Bind("Texts", "PressKeyText", "",
             "Shown while waiting for the new key of a key setting. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         OnText = Config.Bind("Texts", "OnText", "",
             "Shown for a yes/no setting that is on. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         OffText = Config.Bind("Texts", "OffText", "",
             "Shown for a yes/no setting that is off. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         NoSettingsText = Config.Bind("Texts", "NoSettingsText", "",
             "Shown for a mod that has no settings. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         SavedText = Config.Bind("Texts", "SavedText", "",
             "Shown after a change, followed by the settings file name. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         InvalidText = Config.Bind("Texts", "InvalidText", "",
             "Shown when typed text does not fit the setting. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         SearchText = Config.Bind("Texts", "SearchText", "",
-            "Label of the search field above the settings. Empty = automatic, in the game's language.");
+            "Label of the search field above the settings. " + Automatic);
         NoMatchText = Config.Bind("Texts", "NoMatchText", "",
-            "Shown when no setting matches the search. Empty = automatic, in the game's language.");
+            "Shown when no setting matches the search. " + Automatic);
         ResetAllText = Config.Bind("Texts", "ResetAllText", "",
             "Button that puts every setting of the shown mod back to default. "
             + "Empty = the game's own Reset text.");
         ConfirmResetAllText = Config.Bind("Texts", "ConfirmResetAllText", "",
             "Asked after a first click on the reset-all button, followed by the mod's name. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         ResetDoneText = Config.Bind("Texts", "ResetDoneText", "",
             "Shown after a reset-all, followed by how many settings changed. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         SelectedMark = Config.Bind("Texts", "SelectedMark", "> ",
             "Put before the name of the mod whose settings are shown.");
         ModifiedMark = Config.Bind("Texts", "ModifiedMark", "* ",
@@ -219,33 +219,33 @@ public class Plugin : BasePlugin
         UncheckedMark = Config.Bind("Texts", "UncheckedMark", "[   ] ",
             "Put before the name of an unchecked box in a grid of check boxes.");
         CheckAllText = Config.Bind("Texts", "CheckAllText", "",
-            "Button that checks every box of a grid. Empty = automatic, in the game's language.");
+            "Button that checks every box of a grid. " + Automatic);
         UncheckAllText = Config.Bind("Texts", "UncheckAllText", "",
-            "Button that unchecks every box of a grid. Empty = automatic, in the game's language.");
+            "Button that unchecks every box of a grid. " + Automatic);
         SettingsChangedText = Config.Bind("Texts", "SettingsChangedText", "",
             "Shown after Check all / Uncheck all, followed by how many settings changed. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         RestartGameText = Config.Bind("Texts", "RestartGameText", "",
             "Put after the name of a setting that takes effect only after restarting the game. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         ReloadSaveText = Config.Bind("Texts", "ReloadSaveText", "",
             "Put after the name of a setting that takes effect only when a save is loaded. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         HostSetText = Config.Bind("Texts", "HostSetText", "",
             "Put after the name of a setting whose value the multiplayer host chose. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         RestartGameTipText = Config.Bind("Texts", "RestartGameTipText", "",
             "Added to the description of a setting that takes effect only after restarting the game. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         ReloadSaveTipText = Config.Bind("Texts", "ReloadSaveTipText", "",
             "Added to the description of a setting that takes effect only when a save is loaded. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         HostDecidesTipText = Config.Bind("Texts", "HostDecidesTipText", "",
             "Added to the description of a game setting (the host's value applies in multiplayer). "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         HostSetTipText = Config.Bind("Texts", "HostSetTipText", "",
             "Added to the description of a setting whose value the multiplayer host chose. "
-            + "Empty = automatic, in the game's language.");
+            + Automatic);
         // Only this mod's own switch is read here. Which settings count as game settings is
         // decided by each mod.
         HostDecides = Config.Bind("Multiplayer", "HostDecides", true,
@@ -286,13 +286,13 @@ public class Plugin : BasePlugin
 
     // Empty = automatic, in the game's language; otherwise the text is used as written.
     internal static string LocaleCode =>
-        UnityEngine.Localization.Settings.LocalizationSettings.SelectedLocale?.Identifier.Code;
+        LocalizationSettings.SelectedLocale?.Identifier.Code;
 
     /// <summary>
     /// A null entry or an empty value falls back to the built-in text for the current locale.
     /// LocaleCode is null when no locale is selected yet, and it is passed on to Texts.Get
     /// unchanged.
     /// </summary>
-    internal static string Text(BepInEx.Configuration.ConfigEntry<string> setting, string modKey) =>
-        string.IsNullOrEmpty(setting?.Value) ? Texts.Get(LocaleCode, modKey) : setting.Value;
+    internal static string Text(ConfigEntry<string> setting, string key) =>
+        string.IsNullOrEmpty(setting?.Value) ? Texts.Get(LocaleCode, key) : setting.Value;
 }
