@@ -171,7 +171,7 @@ internal static class ModsPage
             OnClick(copy, () => OpenFrom(options));
             ModLog.Trace($"Mods tab added to the Settings screen after '{source.name}' (tab colors: active {options._activeColor}, inactive {options._inactiveColor}; {touched} parts set to inactive).");
         }
-        SetButtonText(copy, Plugin.Text(Plugin.TabText, "Mods"));
+        SetButtonText(copy, Plugin.Text(Plugin.TabText, Texts.Mods));
     }
 
     /// <summary>
@@ -481,12 +481,12 @@ internal static class ModsPage
     /// <summary>the configurable texts applied, on open</summary>
     private static void ApplyTexts()
     {
-        SetButtonText(_pageModsTab, Plugin.Text(Plugin.TabText, "Mods"));
-        if (_searchLabel != null) _searchLabel.text = Plugin.Text(Plugin.SearchText, "Search");
+        SetButtonText(_pageModsTab, Plugin.Text(Plugin.TabText, Texts.Mods));
+        if (_searchLabel != null) _searchLabel.text = Plugin.Text(Plugin.SearchText, Texts.Search);
         if (_resetAllButton != null) SetButtonText(_resetAllButton,
             !string.IsNullOrEmpty(Plugin.ResetAllText.Value) ? Plugin.ResetAllText.Value
             : !string.IsNullOrEmpty(_gameResetText) ? _gameResetText!
-            : Texts.Get(Plugin.LocaleCode, "ResetAll"));
+            : Texts.Get(Plugin.LocaleCode, Texts.ResetAll));
     }
 
     // ---------------------------------------------------------------- list of mods
@@ -508,7 +508,7 @@ internal static class ModsPage
                 Mod = mod,
                 Name = name,
                 HasSettings = settings.Count > 0,
-                Tip = $"{name} {mod.Version}\n{mod.Guid}" + (string.IsNullOrEmpty(description) ? "" : "\n" + description) + (settings.Count > 0 ? "" : "\n" + Plugin.Text(Plugin.NoSettingsText, "NoSettings")),
+                Tip = $"{name} {mod.Version}\n{mod.Guid}" + (string.IsNullOrEmpty(description) ? "" : "\n" + description) + (settings.Count > 0 ? "" : "\n" + Plugin.Text(Plugin.NoSettingsText, Texts.NoSettings)),
                 AllText = (mod.Name + "\n" + name + "\n" + description + "\n" + string.Join("\n", settings.Select(e => Haystack(mod, e)))).ToLowerInvariant()
             };
             // a mod whose list entry fails is left out of _mods, so nothing later works on a
@@ -642,7 +642,7 @@ internal static class ModsPage
         }
         // a mod with no sections still shows one title, the no-settings text; it has no items, so
         // it never folds or gets marks
-        if (_sections.Count == 0) AddSection(Plugin.Text(Plugin.NoSettingsText, "NoSettings"));
+        if (_sections.Count == 0) AddSection(Plugin.Text(Plugin.NoSettingsText, Texts.NoSettings));
         ApplyFilter();
         ModLog.Trace($"Showing settings of {mod.Guid}.");
     }
@@ -727,7 +727,7 @@ internal static class ModsPage
         if (searching && shownRows == 0)
         {
             _shownTip = null;
-            SetTip(Plugin.Text(Plugin.NoMatchText, "NoMatch"));
+            SetTip(Plugin.Text(Plugin.NoMatchText, Texts.NoMatch));
         }
     }
 
@@ -771,12 +771,12 @@ internal static class ModsPage
     {
         var lines = new List<string> { Description(mod, e) };
         var marks = Settings.Marks(e);
-        if (marks.HasFlag(Mark.RestartGame)) lines.Add(Plugin.Text(Plugin.RestartGameTipText, "RestartGameTip"));
-        if (marks.HasFlag(Mark.ReloadSave)) lines.Add(Plugin.Text(Plugin.ReloadSaveTipText, "ReloadSaveTip"));
-        if (marks.HasFlag(Mark.HostDecides)) lines.Add(Plugin.Text(Plugin.HostDecidesTipText, "HostDecidesTip"));
-        if (locked) lines.Add(Plugin.Text(Plugin.HostSetTipText, "HostSetTip"));
+        if (marks.HasFlag(Mark.RestartGame)) lines.Add(Plugin.Text(Plugin.RestartGameTipText, Texts.RestartGameTip));
+        if (marks.HasFlag(Mark.ReloadSave)) lines.Add(Plugin.Text(Plugin.ReloadSaveTipText, Texts.ReloadSaveTip));
+        if (marks.HasFlag(Mark.HostDecides)) lines.Add(Plugin.Text(Plugin.HostDecidesTipText, Texts.HostDecidesTip));
+        if (locked) lines.Add(Plugin.Text(Plugin.HostSetTipText, Texts.HostSetTip));
         var def = TomlTypeConverter.ConvertToString(e.DefaultValue, e.SettingType);
-        if (!string.IsNullOrEmpty(def)) lines.Add(Plugin.Text(Plugin.DefaultText, "Default") + ": " + def);
+        if (!string.IsNullOrEmpty(def)) lines.Add(Plugin.Text(Plugin.DefaultText, Texts.Default) + ": " + def);
         // empty lines are dropped, so a setting without description or default only shows its
         // markers
         return string.Join("\n", lines.Where(l => l.Length > 0));
@@ -786,9 +786,9 @@ internal static class ModsPage
     private static string Suffix(ConfigEntryBase e, bool locked)
     {
         var marks = Settings.Marks(e);
-        return (marks.HasFlag(Mark.RestartGame) ? Plugin.Text(Plugin.RestartGameText, "RestartGame") : "")
-               + (marks.HasFlag(Mark.ReloadSave) ? Plugin.Text(Plugin.ReloadSaveText, "ReloadSave") : "")
-               + (locked ? Plugin.Text(Plugin.HostSetText, "HostSet") : "");
+        return (marks.HasFlag(Mark.RestartGame) ? Plugin.Text(Plugin.RestartGameText, Texts.RestartGame) : "")
+               + (marks.HasFlag(Mark.ReloadSave) ? Plugin.Text(Plugin.ReloadSaveText, Texts.ReloadSave) : "")
+               + (locked ? Plugin.Text(Plugin.HostSetText, Texts.HostSet) : "");
     }
 
     private static Row NewRow(Section? section, ConfigFile config, ConfigEntryBase e, GameObject go, TMP_Text? label)
@@ -848,7 +848,7 @@ internal static class ModsPage
         if (_defaultButton != null)
         {
             var reset = Copy(_defaultButton!, go.transform);
-            SetButtonText(reset, Plugin.Text(Plugin.DefaultText, "Default"));
+            SetButtonText(reset, Plugin.Text(Plugin.DefaultText, Texts.Default));
             OnClick(reset, () =>
             {
                 CancelCapture();
@@ -885,7 +885,7 @@ internal static class ModsPage
             var buttons = GridLine(section);
             // check all and uncheck all need the game's button to copy; without it the grid has no
             // such line
-            foreach (var (on, label, key) in new[] { (true, Plugin.CheckAllText, "CheckAll"), (false, Plugin.UncheckAllText, "UncheckAll") })
+            foreach (var (on, label, key) in new[] { (true, Plugin.CheckAllText, Texts.CheckAll), (false, Plugin.UncheckAllText, Texts.UncheckAll) })
             {
                 var button = Copy(_defaultButton!, buttons.transform);
                 SetButtonText(button, Plugin.Text(label, key));
@@ -973,7 +973,7 @@ internal static class ModsPage
 
         var file = Path.GetFileName(config.ConfigFilePath);
         _shownTip = null;
-        SetTip($"{Plugin.Text(Plugin.SettingsChangedText, "SettingsChanged")} {touched}\n{Plugin.Text(Plugin.SavedText, "Saved")} {file}");
+        SetTip($"{Plugin.Text(Plugin.SettingsChangedText, Texts.SettingsChanged)} {touched}\n{Plugin.Text(Plugin.SavedText, Texts.Saved)} {file}");
         ModLog.Trace($"{touched} settings of {_shown!.Guid} set to {on} by Check all/Uncheck all ({file}), {skipped} hidden by the search or chosen by the host left as they are.");
     }
 
@@ -987,7 +987,7 @@ internal static class ModsPage
         // the setting's own choices, or its current value alone; an ON/OFF one shows
         // Off/On, stored as true/false
         var values = isToggle ? null : Settings.Choices(e) ?? new List<string> { e.GetSerializedValue() };
-        var shown = values ?? new List<string> { Plugin.Text(Plugin.OffText, "Off"), Plugin.Text(Plugin.OnText, "On") };
+        var shown = values ?? new List<string> { Plugin.Text(Plugin.OffText, Texts.Off), Plugin.Text(Plugin.OnText, Texts.On) };
 
         // the template's choices out
         var dropdown = r.Go.GetComponentInChildren<TMP_Dropdown>(true);
@@ -1000,7 +1000,7 @@ internal static class ModsPage
         {
             // for an ON/OFF setting index 1 is On, as the list is built Off then On
             if (isToggle) e.BoxedValue = i == 1;
-            else if (!Settings.TrySet(e, values![i])) { SetTip(Plugin.Text(Plugin.InvalidText, "Invalid")); return; }
+            else if (!Settings.TrySet(e, values![i])) { SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid)); return; }
             Changed(r);
         }));
 
@@ -1076,7 +1076,7 @@ internal static class ModsPage
             // ending an edit without a change neither saves nor reports
             if (s == e.GetSerializedValue()) return;
             if (Settings.TrySet(e, s)) Changed(r);
-            else SetTip(Plugin.Text(Plugin.InvalidText, "Invalid"));
+            else SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid));
             // run in either case, so an invalid text goes and the box shows the stored value again
             Refresh(); // the stored value back on the slider and in the box
         }));
@@ -1125,7 +1125,7 @@ internal static class ModsPage
             CancelCapture();
             _capturing = r.Entry;
             _captureRow = r;
-            text!.text = Plugin.Text(Plugin.PressKeyText, "PressKey");
+            text!.text = Plugin.Text(Plugin.PressKeyText, Texts.PressKey);
         });
         return refresh;
     }
@@ -1161,7 +1161,7 @@ internal static class ModsPage
             _captureEndFrame = Time.frameCount;
             var set = Settings.TrySet(entry, Controls.KeyText(k.ToString(), modifiers));
             row.Refresh();
-            if (set) Changed(row); else SetTip(Plugin.Text(Plugin.InvalidText, "Invalid"));
+            if (set) Changed(row); else SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid));
             return;
         }
     }
@@ -1185,7 +1185,7 @@ internal static class ModsPage
         {
             if (s == e.GetSerializedValue()) return;
             if (Settings.TrySet(e, s)) Changed(r);
-            else SetTip(Plugin.Text(Plugin.InvalidText, "Invalid"));
+            else SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid));
             // the box shows the stored text again, also when the typed one was not valid
             refresh(); // the stored text back in the box
         }));
@@ -1224,7 +1224,7 @@ internal static class ModsPage
             _resetArmed = true;
             ModLog.Trace($"Reset all clicked for {_shown.Guid}: waiting for a second click.");
             _shownTip = null;
-            SetTip(Plugin.Text(Plugin.ConfirmResetAllText, "ConfirmResetAll") + "\n" + _shown.Name);
+            SetTip(Plugin.Text(Plugin.ConfirmResetAllText, Texts.ConfirmResetAll) + "\n" + _shown.Name);
             return;
         }
         _resetArmed = false;
@@ -1257,7 +1257,7 @@ internal static class ModsPage
 
         var file = Path.GetFileName(config.ConfigFilePath);
         _shownTip = null;
-        SetTip($"{Plugin.Text(Plugin.ResetDoneText, "ResetDone")} {touched}\n{Plugin.Text(Plugin.SavedText, "Saved")} {file}");
+        SetTip($"{Plugin.Text(Plugin.ResetDoneText, Texts.ResetDone)} {touched}\n{Plugin.Text(Plugin.SavedText, Texts.Saved)} {file}");
         ModLog.Trace($"{touched} settings of {_shown!.Guid} put back to default ({file}), {skipped} chosen by the host left as they are.");
     }
 
@@ -1375,12 +1375,12 @@ internal static class ModsPage
         // the restart or reload the change needs
         var marks = Settings.Marks(r.Entry);
         // a restart wins over a reload; only one of the two notes is shown
-        var needs = marks.HasFlag(Mark.RestartGame) ? "\n" + Plugin.Text(Plugin.RestartGameTipText, "RestartGameTip")
-                    : marks.HasFlag(Mark.ReloadSave) ? "\n" + Plugin.Text(Plugin.ReloadSaveTipText, "ReloadSaveTip")
+        var needs = marks.HasFlag(Mark.RestartGame) ? "\n" + Plugin.Text(Plugin.RestartGameTipText, Texts.RestartGameTip)
+                    : marks.HasFlag(Mark.ReloadSave) ? "\n" + Plugin.Text(Plugin.ReloadSaveTipText, Texts.ReloadSaveTip)
                     : "";
         // cleared, so hovering the row again brings its own tip back over the change report
         _shownTip = null;
-        SetTip($"{r.Name} = {r.Entry.GetSerializedValue()}\n{Plugin.Text(Plugin.SavedText, "Saved")} {file}{needs}");
+        SetTip($"{r.Name} = {r.Entry.GetSerializedValue()}\n{Plugin.Text(Plugin.SavedText, Texts.Saved)} {file}{needs}");
         ModLog.Trace($"{r.Entry.Definition} set to '{r.Entry.GetSerializedValue()}' ({file}).");
     }
 
