@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using BelneTro.SotfCommon;
 using BepInEx;
@@ -39,7 +40,7 @@ static class Settings
         cached = (ReadTranslations(p), ManifestDescription(p.Location));
         // The resource name is fixed, so only the same name inside the mod's own assembly counts;
         // this probe only chooses the log text, the texts come from ReadTranslations.
-        var embedded = p.Instance?.GetType().Assembly.GetManifestResourceInfo("ModConfigMenu.translations.json") is not null;
+        var embedded = p.Instance?.GetType().Assembly.GetManifestResourceInfo(ModTranslations.ResourceName) is not null;
         ModLog.Trace($"Mod {p.Metadata.GUID}: translations {(embedded ? "embedded" : "none (names as written)")}, " +
             $"description {(cached.Description is not null ? "from its manifest.json" : "none (no manifest.json beside its DLL)")}.");
         // Cached by GUID, so the assembly and the manifest are read once per mod even though
@@ -53,7 +54,7 @@ static class Settings
     {
         try
         {
-            using var stream = p.Instance?.GetType().Assembly.GetManifestResourceStream("ModConfigMenu.translations.json");
+            using var stream = p.Instance?.GetType().Assembly.GetManifestResourceStream(ModTranslations.ResourceName);
             if (stream is null)
             {
                 // A mod without translations gets the same empty parse as a failed read, so
@@ -110,7 +111,7 @@ static class Settings
         var groups = Entries(config).GroupBy(e => e.Definition.Section).ToList();
         // Each key from SectionOrder is looked up with First, so the order must contain only
         // existing section names; a missing one would throw.
-        return [.. ModConfigMenu.Logic.Names.SectionOrder(groups.Select(g => g.Key), Plugin.FirstSections.Value, Plugin.LastSections.Value)
+        return [.. Names.SectionOrder(groups.Select(g => g.Key), Plugin.FirstSections.Value, Plugin.LastSections.Value)
             .Select(k => groups.First(g => g.Key == k))];
     }
 
@@ -121,15 +122,15 @@ static class Settings
     /// Only the presence of choices matters here, not their values, so Choices is computed and
     /// dropped.
     /// </summary>
-    internal static ModConfigMenu.Logic.ControlKind Kind(ConfigEntryBase e) => ModConfigMenu.Logic.Controls.Pick(
+    internal static ControlKind Kind(ConfigEntryBase e) => Controls.Pick(
         e.SettingType == typeof(bool), IsKey(e), Choices(e) is not null, IsWholeNumber(e) || e.SettingType == typeof(float) || e.SettingType == typeof(double) || e.SettingType == typeof(decimal));
-    internal static ModConfigMenu.Logic.Mark Marks(ConfigEntryBase e) => ModConfigMenu.Logic.Marks.Read(e.Description?.Tags);
+    internal static Mark Marks(ConfigEntryBase e) => ModConfigMenu.Logic.Marks.Read(e.Description?.Tags);
 
     /// <summary>The slider scale: the original AcceptableValueRange, otherwise a heuristic around a nonzero default.</summary>
-    internal static (double Min, double Max) SliderBounds(ConfigEntryBase e) => ModConfigMenu.Logic.SliderRange.Pick(
+    internal static (double Min, double Max) SliderBounds(ConfigEntryBase e) => SliderRange.Pick(
         e.Description?.Description, Range(e, out var min, out var max) ? min : null, Range(e, out _, out var max2) ? max2 : null,
-        Convert.ToDouble(e.DefaultValue, System.Globalization.CultureInfo.InvariantCulture),
-        Plugin.SliderTimesDefault.Value, Convert.ToDouble(e.BoxedValue, System.Globalization.CultureInfo.InvariantCulture));
+        Convert.ToDouble(e.DefaultValue, CultureInfo.InvariantCulture),
+        Plugin.SliderTimesDefault.Value, Convert.ToDouble(e.BoxedValue, CultureInfo.InvariantCulture));
 
     /// <summary>
     /// Compared by name rather than by type, so KeyboardShortcut is found without referencing the
@@ -177,8 +178,8 @@ static class Settings
         }
         // Converted to double whatever T, so a long or decimal bound beyond double's precision is
         // rounded, e.g. 2^53 + 1 becomes 2^53.
-        min = Convert.ToDouble(vt.GetProperty(nameof(AcceptableValueRange<bool>.MinValue))!.GetValue(av), System.Globalization.CultureInfo.InvariantCulture);
-        max = Convert.ToDouble(vt.GetProperty(nameof(AcceptableValueRange<bool>.MaxValue))!.GetValue(av), System.Globalization.CultureInfo.InvariantCulture);
+        min = Convert.ToDouble(vt.GetProperty(nameof(AcceptableValueRange<bool>.MinValue))!.GetValue(av), CultureInfo.InvariantCulture);
+        max = Convert.ToDouble(vt.GetProperty(nameof(AcceptableValueRange<bool>.MaxValue))!.GetValue(av), CultureInfo.InvariantCulture);
         return true;
     }
 
@@ -199,7 +200,7 @@ static class Settings
     }
 
     internal static void SetNumber(ConfigEntryBase e, double value) =>
-        e.BoxedValue = Convert.ChangeType(value, e.SettingType, System.Globalization.CultureInfo.InvariantCulture);
+        e.BoxedValue = Convert.ChangeType(value, e.SettingType, CultureInfo.InvariantCulture);
 
     internal static void ResetToDefault(ConfigEntryBase e) => e.BoxedValue = e.DefaultValue;
 
