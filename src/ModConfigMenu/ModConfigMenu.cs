@@ -569,12 +569,12 @@ namespace ModConfigMenu.Logic
             // Only the French table is compared against English here, and only in that direction.
             // A key English has but French lacks passes, since Get covers it with the English
             // text.
-            foreach (var code in ByLanguage["fr"].Keys)
+            foreach (var key in ByLanguage["fr"].Keys)
             {
                 // An extra French key would resolve in French but throw for every language that
                 // falls back to English, which is why this throws at start-up.
-                if (!ByLanguage["en"].ContainsKey(code))
-                    throw new InvalidOperationException($"Texts: '{code}' missing in English.");
+                if (!ByLanguage["en"].ContainsKey(key))
+                    throw new InvalidOperationException($"Texts: '{key}' missing in English.");
             }
             // The three probes cover the lookup paths. "fr-FR" checks lowercasing plus the prefix
             // split. "xx" checks fallback for an unknown language, and null checks the default.

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace ModConfigMenu.Logic;
 
 /// <summary>
@@ -17,20 +20,15 @@ public static class CheckGrid
   /// <summary>
   /// Splits a row into fresh lines of at most <c>columns</c>, left to right.
   /// </summary>
-  public static System.Collections.Generic.List<System.Collections.Generic.List<T>> Lines<T>(
-      System.Collections.Generic.IEnumerable<T> items,
-      int columns)
+  public static List<List<T>> Lines<T>(IEnumerable<T> items, int columns)
   {
     // Fewer than one column would divide by zero in the grouping, so it is raised to one.
     int cols = columns < 1 ? 1 : columns;
     // GroupBy keeps the order items first appear in, so seven items in three columns come out as
     // 3, 3 and 1.
-    return System.Linq.Enumerable.ToList(
-        System.Linq.Enumerable.Select(
-            System.Linq.Enumerable.GroupBy(
-                System.Linq.Enumerable.Select(items, (item, i) => (item, i)),
-                x => x.i / cols),
-            g => System.Linq.Enumerable.ToList(
-                System.Linq.Enumerable.Select(g, x => x.item))));
+    return items.Select((item, i) => (item, i))
+        .GroupBy(x => x.i / cols)
+        .Select(g => g.Select(x => x.item).ToList())
+        .ToList();
   }
 }

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ModConfigMenu.Logic;
 
@@ -29,11 +31,10 @@ public static class Controls
   /// <summary>
   /// The key first, then its modifiers, joined for one line.
   /// </summary>
-  public static string KeyText(string mainKey, System.Collections.Generic.IEnumerable<string> modifiers)
+  public static string KeyText(string mainKey, IEnumerable<string> modifiers)
   {
     // Null modifiers count as none, so "F8" with null reads just "F8".
-    return string.Join(" + ",
-        System.Linq.Enumerable.Concat(new[] { mainKey }, modifiers ?? System.Linq.Enumerable.Empty<string>()));
+    return string.Join(" + ", new[] { mainKey }.Concat(modifiers ?? Enumerable.Empty<string>()));
   }
 
   /// <summary>
