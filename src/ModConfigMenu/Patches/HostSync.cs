@@ -55,13 +55,13 @@ internal static class HostSync
 				$"Multiplayer: in Steam lobby {lobbyId} as {(host ? "host" : "guest")}: " +
 				(!follow ? "HostDecides off, game settings neither sent nor followed."
 				: host ? "game settings sent to guests who have Mod Config Menu."
-				: "the host's game settings are followed."), BepInEx.Logging.LogLevel.Info);
+				: "the host's game settings are followed."), LogLevel.Info);
 		// Compares the Steam lobby owner with Bolt's role and only logs a mismatch; the lobby's
 		// answer still decides.
 		if (lobby != null && (host ? BoltNetwork.isClient : BoltNetwork.isServer))
-			SotfCommon.ModLog.Once($"role {lobbyId}", $"Multiplayer: lobby {lobbyId} says {(host ? "host" : "guest")} but the game's network says {(host ? "guest" : "host")}: host settings may be applied on the wrong side.", BepInEx.Logging.LogLevel.Error);
+			SotfCommon.ModLog.Once($"role {lobbyId}", $"Multiplayer: lobby {lobbyId} says {(host ? "host" : "guest")} but the game's network says {(host ? "guest" : "host")}: host settings may be applied on the wrong side.", LogLevel.Error);
 		else if (lobby == null && Plugin.HostDecides.Value && BoltNetwork.isClient)
-			SotfCommon.ModLog.Once("mp no lobby", "Multiplayer: guest without a Steam lobby (dedicated server?): the host's game settings cannot be read, yours are used.", BepInEx.Logging.LogLevel.Info);
+			SotfCommon.ModLog.Once("mp no lobby", "Multiplayer: guest without a Steam lobby (dedicated server?): the host's game settings cannot be read, yours are used.", LogLevel.Info);
 		if (follow && host) Host(lobby.LobbyId, true);
 		else if (follow) Guest(lobby.LobbyId);
 		else
@@ -82,24 +82,24 @@ internal static class HostSync
 	{
 		foreach (var (guid, config) in Mods())
 		{
-			var json = share ? HostShare.Encode(Settings.Entries(config)
+			var data = share ? HostShare.Encode(Settings.Entries(config)
 				.Where(e => Settings.Marks(e).HasFlag(Mark.HostDecides))
 				.Select(e => (e.Definition.Section, e.Definition.Key, e.GetSerializedValue()))) : "";
 			// Skips a mod whose value is unchanged since the last write; with nothing written yet,
 			// an empty result is skipped too, so a host without marked settings never touches the
 			// lobby.
-			if (_written.TryGetValue(guid, out var sent) ? sent == json : json.Length == 0) continue;
+			if (_written.TryGetValue(guid, out var sent) ? sent == data : data.Length == 0) continue;
 			var key = KeyPrefix + guid;
 			// _written is only updated when Steam accepts the data, so a refused value is tried
 			// again on the next check.
-			var stored = SteamMatchmaking.SetLobbyData(lobby, key, json);
-			if (stored) _written[guid] = json;
+			var stored = SteamMatchmaking.SetLobbyData(lobby, key, data);
+			if (stored) _written[guid] = data;
 			if (!stored)
-				SotfCommon.ModLog.Once($"refused {lobby.m_SteamID} {guid} {json.GetHashCode()}", $"Multiplayer: host settings of {guid} refused by Steam ({json.Length} characters).", BepInEx.Logging.LogLevel.Warning);
-			else if (json.Length == 0)
+				SotfCommon.ModLog.Once($"refused {lobby.m_SteamID} {guid} {data.GetHashCode()}", $"Multiplayer: host settings of {guid} refused by Steam ({data.Length} characters).", LogLevel.Warning);
+			else if (data.Length == 0)
 				Plugin.Logger.LogInfo($"Multiplayer: host settings of {guid} withdrawn ({(share ? "no setting marked HostDecides any more" : "HostDecides off")}): guests use their own.");
 			else
-				Plugin.Logger.LogInfo($"Multiplayer: host settings of {guid} sent to guests ({json.Split('\n').Length} lines, {json.Length} characters).");
+				Plugin.Logger.LogInfo($"Multiplayer: host settings of {guid} sent to guests ({data.Split('\n').Length} lines, {data.Length} characters).");
 		}
 	}
 
@@ -107,13 +107,13 @@ internal static class HostSync
 	{
 		foreach (var (guid, config) in Mods())
 		{
-			var json = SteamMatchmaking.GetLobbyData(lobby, KeyPrefix + guid) ?? "";
+			var data = SteamMatchmaking.GetLobbyData(lobby, KeyPrefix + guid) ?? "";
 			// Same rule as on the host side: unchanged data, or no data for a mod never seen, is
 			// skipped, so entries are only set again when the host's value changes.
-			if (_read.TryGetValue(guid, out var seen) ? seen == json : json.Length == 0) continue;
-			_read[guid] = json;
-			var shared = HostShare.Decode(json);
-			var lines = json.Length == 0 ? 0 : json.Split('\n').Length;
+			if (_read.TryGetValue(guid, out var seen) ? seen == data : data.Length == 0) continue;
+			_read[guid] = data;
+			var shared = HostShare.Decode(data);
+			var lines = data.Length == 0 ? 0 : data.Split('\n').Length;
 			var offered = shared.Count;
 			int followed = 0, changed = 0, reverted = 0, notshared = 0;
 			foreach (var e in Settings.Entries(config).ToList())
@@ -156,7 +156,7 @@ internal static class HostSync
 			ModsPage.HostValuesChanged(guid);
 		}
 		if (_read.Count == 0)
-			SotfCommon.ModLog.Once($"mp nothing {lobby.m_SteamID}", "Multiplayer: the host has sent no game settings yet (no Mod Config Menu, HostDecides off on its side, or no marked setting): yours are used.", BepInEx.Logging.LogLevel.Info);
+			SotfCommon.ModLog.Once($"mp nothing {lobby.m_SteamID}", "Multiplayer: the host has sent no game settings yet (no Mod Config Menu, HostDecides off on its side, or no marked setting): yours are used.", LogLevel.Info);
 	}
 
 	/// <summary>Back to the player's own values, nothing is followed any more.</summary>
@@ -203,7 +203,7 @@ internal static class HostSync
 	private static bool KeepsOwnOnDisk(ConfigEntryBase e)
 	{
 		if (ValueField(e) != null) return true;
-		SotfCommon.ModLog.Once("no value field", $"Multiplayer: BepInEx has no value field on {e.GetType().Name} (another BepInEx version?): your own settings are kept, the host's are not followed.", BepInEx.Logging.LogLevel.Error);
+		SotfCommon.ModLog.Once("no value field", $"Multiplayer: BepInEx has no value field on {e.GetType().Name} (another BepInEx version?): your own settings are kept, the host's are not followed.", LogLevel.Error);
 		return false;
 	}
 
@@ -226,7 +226,7 @@ internal static class HostSync
 			field.SetValue(e, TomlTypeConverter.ConvertToValue(own, e.SettingType));
 		}
 		if (swapped.Count > 0)
-			SotfCommon.ModLog.Once($"own kept {_lobby}{config.ConfigFilePath}", $"Multiplayer: {Path.GetFileName(config.ConfigFilePath)} saved with your own values of {swapped.Count} host-set settings (the host's stay in use, never written).", BepInEx.Logging.LogLevel.Info);
+			SotfCommon.ModLog.Once($"own kept {_lobby}{config.ConfigFilePath}", $"Multiplayer: {Path.GetFileName(config.ConfigFilePath)} saved with your own values of {swapped.Count} host-set settings (the host's stay in use, never written).", LogLevel.Info);
 		return swapped;
 	}
 
