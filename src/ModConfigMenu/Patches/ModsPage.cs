@@ -94,7 +94,7 @@ internal static class ModsPage
     private static GameObject? _lastSelected;
     private static bool _gamepad;
     private static ConfigEntryBase? _capturing;
-    private static ModsPage.Row? _captureRow;
+    private static Row? _captureRow;
     private static int _captureEndFrame = -10;
 
     private sealed class ModEntry
@@ -134,7 +134,7 @@ internal static class ModsPage
         public bool Locked;
     }
 
-    internal static bool IsOpen => _page != null && _page!.activeSelf;
+    internal static bool IsOpen => _page != null && _page.activeSelf;
 
     /// <summary>
     /// one more tab in the game's tab bar, its own button that opens the page
@@ -191,7 +191,7 @@ internal static class ModsPage
 
         // built once per game options screen; a new screen instance, with another native pointer,
         // builds the page again
-        if (_page != null && _builtFrom != null && _builtFrom!.Pointer == options.Pointer) return true;
+        if (_page != null && _builtFrom != null && _builtFrom.Pointer == options.Pointer) return true;
 
         _builtFrom = options;
         // a failed build leaves the page null, so the next click of the tab tries again instead of
@@ -235,7 +235,7 @@ internal static class ModsPage
         _events?.SetSelectedGameObject(null);
 
         // the game's own screen comes back
-        if (_builtFrom != null) _builtFrom!.gameObject.SetActive(true);
+        if (_builtFrom != null) _builtFrom.gameObject.SetActive(true);
         ModLog.Trace("Mods page closed.");
     }
 
@@ -485,7 +485,7 @@ internal static class ModsPage
         if (_searchLabel != null) _searchLabel.text = Plugin.Text(Plugin.SearchText, Texts.Search);
         if (_resetAllButton != null) SetButtonText(_resetAllButton,
             !string.IsNullOrEmpty(Plugin.ResetAllText.Value) ? Plugin.ResetAllText.Value
-            : !string.IsNullOrEmpty(_gameResetText) ? _gameResetText!
+            : !string.IsNullOrEmpty(_gameResetText) ? _gameResetText
             : Texts.Get(Plugin.LocaleCode, Texts.ResetAll));
     }
 
@@ -607,7 +607,7 @@ internal static class ModsPage
     internal static void HostValuesChanged(string? guid)
     {
         // a null guid means any mod changed; for another mod's guid the open page stays as it is
-        if (!IsOpen || _shown == null || (guid != null && guid != _shown!.Guid)) return;
+        if (!IsOpen || _shown == null || (guid != null && guid != _shown.Guid)) return;
         ShowModNames();
         ShowSettings(_shown);
     }
@@ -708,7 +708,7 @@ internal static class ModsPage
             {
                 // with no search every row is shown; folding hides the section's rows holder, not
                 // the rows
-                var match = !searching | modMatches || r.Haystack.Contains(_query, StringComparison.Ordinal);
+                var match = !searching || modMatches || r.Haystack.Contains(_query, StringComparison.Ordinal);
                 SetShown(r.Go, match);
                 if (match) visible++;
             }
@@ -732,7 +732,7 @@ internal static class ModsPage
     }
 
     private static void SetShown(GameObject? go, bool shown)
-    { if (go != null && go!.activeSelf != shown) go.SetActive(shown); }
+    { if (go != null && go.activeSelf != shown) go.SetActive(shown); }
 
     private static bool AnyChildShown(Transform t)
     {
@@ -746,7 +746,7 @@ internal static class ModsPage
         if (s.Label == null || s.Items.Count == 0) return;
         var expanded = _query.Length > 0 || !IsFolded(s);
         // the fold mark and the modified mark in front of the section title
-        s.Label!.text = (expanded ? Plugin.ExpandedMark.Value : Plugin.CollapsedMark.Value)
+        s.Label.text = (expanded ? Plugin.ExpandedMark.Value : Plugin.CollapsedMark.Value)
                         + (s.Items.All(r => Settings.IsDefault(r.Entry)) ? "" : Plugin.ModifiedMark.Value) + s.Title;
     }
 
@@ -847,7 +847,7 @@ internal static class ModsPage
 
         if (_defaultButton != null)
         {
-            var reset = Copy(_defaultButton!, go.transform);
+            var reset = Copy(_defaultButton, go.transform);
             SetButtonText(reset, Plugin.Text(Plugin.DefaultText, Texts.Default));
             OnClick(reset, () =>
             {
@@ -870,7 +870,7 @@ internal static class ModsPage
         if (r.Label == null) return;
         var mark = Settings.IsDefault(r.Entry) ? "" : Plugin.ModifiedMark.Value;
         // a cell has no control of its own, so its checked or unchecked mark is part of the label
-        r.Label!.text = mark + (r.Cell ? ((bool)r.Entry.BoxedValue! ? Plugin.CheckedMark.Value : Plugin.UncheckedMark.Value) : "") + r.Name + r.Suffix;
+        r.Label.text = mark + (r.Cell ? ((bool)r.Entry.BoxedValue! ? Plugin.CheckedMark.Value : Plugin.UncheckedMark.Value) : "") + r.Name + r.Suffix;
     }
 
     // ----------------------------------------------------------- checkbox grid
@@ -887,7 +887,7 @@ internal static class ModsPage
             // such line
             foreach (var (on, label, key) in new[] { (true, Plugin.CheckAllText, Texts.CheckAll), (false, Plugin.UncheckAllText, Texts.UncheckAll) })
             {
-                var button = Copy(_defaultButton!, buttons.transform);
+                var button = Copy(_defaultButton, buttons.transform);
                 SetButtonText(button, Plugin.Text(label, key));
                 OnClick(button, () => SetAll(section, on));
             }
@@ -974,7 +974,7 @@ internal static class ModsPage
         var file = Path.GetFileName(config.ConfigFilePath);
         _shownTip = null;
         SetTip($"{Plugin.Text(Plugin.SettingsChangedText, Texts.SettingsChanged)} {touched}\n{Plugin.Text(Plugin.SavedText, Texts.Saved)} {file}");
-        ModLog.Trace($"{touched} settings of {_shown!.Guid} set to {on} by Check all/Uncheck all ({file}), {skipped} hidden by the search or chosen by the host left as they are.");
+        ModLog.Trace($"{touched} settings of {_shown.Guid} set to {on} by Check all/Uncheck all ({file}), {skipped} hidden by the search or chosen by the host left as they are.");
     }
 
     /// <summary>
@@ -1011,7 +1011,7 @@ internal static class ModsPage
             // Controls.Step works out the next index from the current one, the direction and the
             // number of choices; setting value raises onValueChanged, so the choice is stored as
             // with the dropdown
-            if (button != null) OnClick(button!.gameObject, () => dropdown.value = Controls.Step(dropdown.value, delta, shown.Count));
+            if (button != null) OnClick(button.gameObject, () => dropdown.value = Controls.Step(dropdown.value, delta, shown.Count));
         }
 
         // a stored value not among the choices shows the first choice instead of index -1
@@ -1028,7 +1028,7 @@ internal static class ModsPage
         var readout = r.Go.transform.Find(ReadoutLabel)?.GetComponent<TMP_Text>();
         // a typed-in value only when the game has a text field and the row has a readout to put it
         // over
-        var field = _inputField != null && readout != null ? FieldOver(readout!) : null;
+        var field = _inputField != null && readout != null ? FieldOver(readout) : null;
         var sons = slider.TryCast<SonsSlider>(); // the game's own step size
         slider.wholeNumbers = whole;
 
@@ -1037,7 +1037,7 @@ internal static class ModsPage
         var min = 0d;
         var max = 0d;
         var step = 0d;
-        void ShowValue() { if (field != null) field.SetTextWithoutNotify(e.GetSerializedValue()); else if (readout != null) readout!.text = e.GetSerializedValue(); }
+        void ShowValue() { if (field != null) field.SetTextWithoutNotify(e.GetSerializedValue()); else if (readout != null) readout.text = e.GetSerializedValue(); }
         void Refresh()
         {
             refreshing = true;
@@ -1087,7 +1087,7 @@ internal static class ModsPage
     private static TMP_InputField FieldOver(TMP_Text text)
     {
         // the field is a child of the readout text, so it covers exactly the readout's rect
-        var f = Copy(_inputField!, text!.transform).GetComponent<TMP_InputField>();
+        var f = Copy(_inputField!, text.transform).GetComponent<TMP_InputField>();
         var rt = f.GetComponent<RectTransform>();
         rt.anchorMin = Vector2.zero; rt.anchorMax = Vector2.one;
         rt.offsetMin = Vector2.zero; rt.offsetMax = Vector2.zero;
@@ -1095,8 +1095,8 @@ internal static class ModsPage
         // a limit of 0 means no limit on the length of the text
         f.characterLimit = 0;
         f.lineType = TMP_InputField.LineType.SingleLine;
-        var text2 = f.placeholder?.TryCast<TMP_Text>();
-        if (text2 != null) text2!.text = "";
+        var placeholder = f.placeholder?.TryCast<TMP_Text>();
+        if (placeholder != null) placeholder.text = "";
         text.enabled = false; // the readout hidden under the box
         return f;
     }
@@ -1206,8 +1206,8 @@ internal static class ModsPage
         rt.offsetMin = Vector2.zero; rt.offsetMax = Vector2.zero;
         f.characterLimit = 0;
         f.lineType = TMP_InputField.LineType.SingleLine;
-        var text = f.placeholder?.TryCast<TMP_Text>();
-        if (text != null) text!.text = "";
+        var placeholder = f.placeholder?.TryCast<TMP_Text>();
+        if (placeholder != null) placeholder.text = "";
         return f;
     }
 
@@ -1258,7 +1258,7 @@ internal static class ModsPage
         var file = Path.GetFileName(config.ConfigFilePath);
         _shownTip = null;
         SetTip($"{Plugin.Text(Plugin.ResetDoneText, Texts.ResetDone)} {touched}\n{Plugin.Text(Plugin.SavedText, Texts.Saved)} {file}");
-        ModLog.Trace($"{touched} settings of {_shown!.Guid} put back to default ({file}), {skipped} chosen by the host left as they are.");
+        ModLog.Trace($"{touched} settings of {_shown.Guid} put back to default ({file}), {skipped} chosen by the host left as they are.");
     }
 
     /// <summary>driven by the page, the escape, the key capture, the tips and the highlight</summary>
@@ -1299,7 +1299,7 @@ internal static class ModsPage
         // the same highlight as last frame, nothing to scroll or to show
         if (selected == _lastSelected) return;
         _lastSelected = selected;
-        KeepInView(selected!.transform);
+        KeepInView(selected.transform);
         // after a mouse move the tip under the mouse stays, the highlight does not take it over
         if (!moved) ShowTipOf(selected.transform); // the tip of the highlighted row, the mouse keeps its own
     }
@@ -1318,11 +1318,11 @@ internal static class ModsPage
         var list = selected.IsChildOf(_settingsList) ? _settingsList : selected.IsChildOf(_modList) ? _modList : null;
         var row = selected.TryCast<RectTransform>();
         if (list == null || row == null) return;
-        var content = list!.TryCast<RectTransform>();
-        var viewport = list!.parent.TryCast<RectTransform>();
+        var content = list.TryCast<RectTransform>();
+        var viewport = list.parent.TryCast<RectTransform>();
 
         // the row in the content's own space, scrolled along just far enough to see it whole
-        var top = content!.rect.yMax - content.InverseTransformPoint(row!.TransformPoint(new Vector3(0, row.rect.yMax))).y;
+        var top = content!.rect.yMax - content.InverseTransformPoint(row.TransformPoint(new Vector3(0, row.rect.yMax))).y;
         var bottom = content.rect.yMax - content.InverseTransformPoint(row.TransformPoint(new Vector3(0, row.rect.yMin))).y;
         var position = content.anchoredPosition.y;
         var height = viewport!.rect.height;
@@ -1342,16 +1342,16 @@ internal static class ModsPage
     private static void TipUnderMouse(Vector3 mouse)
     {
         if (_pointer == null) return;
-        _pointer!.position = new Vector2(mouse.x, mouse.y);
+        _pointer.position = new Vector2(mouse.x, mouse.y);
         _events!.RaycastAll(_pointer, _hits!);
         // the rows are nested, the setting's own first, its section after
-        if (_hits is { Count: > 0 }) ShowTipOf(_hits![0].gameObject.transform);
+        if (_hits is { Count: > 0 }) ShowTipOf(_hits[0].gameObject.transform);
     }
 
     /// <summary>a tip for the first row or mod of the highlighted thing or one of its parents</summary>
     private static void ShowTipOf(Transform target)
     {
-        for (var t = target; t != null; t = t!.parent)
+        for (var t = target; t != null; t = t.parent)
         {
             // row tips are looked up before mod tips on each parent, and the first parent with one
             // wins
@@ -1392,7 +1392,7 @@ internal static class ModsPage
     private static GameObject CopyAsleep(GameObject source, out GameObject holder)
     {
         holder = new GameObject("ModConfigMenu_Holder");
-        holder!.SetActive(false);
+        holder.SetActive(false);
         holder.transform.SetParent(source.transform.parent, false);
         return UnityEngine.Object.Instantiate(source, holder.transform);
     }
@@ -1470,13 +1470,13 @@ internal static class ModsPage
         if (button == null) return;
         // a fresh event replaces the copied one, so listeners added at runtime on the source go
         // too; the persistent ones were already switched off by Strip
-        button!.onClick = new Button.ButtonClickedEvent(); // of the original, out with the logic
-        button!.onClick.AddListener((UnityAction)(() =>
+        button.onClick = new Button.ButtonClickedEvent(); // of the original, out with the logic
+        button.onClick.AddListener((UnityAction)(() =>
         {
             action();
             // only a mouse click clears the highlight; a keyboard or gamepad press keeps it, so
             // arrow navigation goes on from the pressed control
-            if (_events != null && (Input.GetMouseButtonUp(0) || Input.GetMouseButton(0))) _events!.SetSelectedGameObject(null);
+            if (_events != null && (Input.GetMouseButtonUp(0) || Input.GetMouseButton(0))) _events.SetSelectedGameObject(null);
         }));
     }
 
@@ -1511,21 +1511,21 @@ internal static class ModsPage
     private static string? GameText(Transform? button)
     {
         if (button == null) return null;
-        try { return button!.GetComponent<LinkTextGui>()?.GetText(); }
+        try { return button.GetComponent<LinkTextGui>()?.GetText(); }
         catch (Exception e) { Plugin.Logger.LogWarning($"Game text of '{button.name}' not read: {e.Message}"); return null; }
     }
 
     internal static void SetButtonText(GameObject? button, string text)
     {
         if (button == null) return;
-        var link = button!.GetComponent<LinkTextGui>();
+        var link = button.GetComponent<LinkTextGui>();
         // both the game's link text and the TMP label are set, whichever the button uses
-        if (link != null) link!.SetText(text);
-        var label = button!.GetComponentInChildren<TMP_Text>(true);
-        if (label != null) label!.text = text;
+        if (link != null) link.SetText(text);
+        var label = button.GetComponentInChildren<TMP_Text>(true);
+        if (label != null) label.text = text;
     }
 
-    private static void SetTip(string text) { if (_tip != null) _tip!.text = text; }
+    private static void SetTip(string text) { if (_tip != null) _tip.text = text; }
 
     /// <summary>the same colour in another alpha</summary>
     private static Color WithAlpha(Color c, float a) { c.a = a; return c; }
@@ -1564,7 +1564,7 @@ internal static class ModsPage
         var modEntry = _mods.FirstOrDefault(m => m.Go.activeSelf);
         var section = _sections.FirstOrDefault(s => s.Go.activeSelf);
         var row = _sections.SelectMany(s => s.Items).FirstOrDefault(r => r.Go.activeInHierarchy);
-        static string Size(GameObject? go) => go == null ? "none" : go!.GetComponent<RectTransform>().rect.size.ToString();
+        static string Size(GameObject? go) => go == null ? "none" : go.GetComponent<RectTransform>().rect.size.ToString();
 
         var line = $"Layout: page {_page!.GetComponent<RectTransform>().rect.size}, body width {body}, mod list {list.size} at x {_modColumn!.anchorMin.x}-{_modColumn.anchorMax.x}, " +
                    $"settings {settings.size} at x {_settingsColumn!.anchorMin.x}-{_settingsColumn.anchorMax.x}, search bar {_searchBar!.rect.size}, " +
