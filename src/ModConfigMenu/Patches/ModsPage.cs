@@ -1078,7 +1078,7 @@ internal static class ModsPage
             if (Settings.TrySet(e, s)) Changed(r);
             else SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid));
             // run in either case, so an invalid text goes and the box shows the stored value again
-            Refresh(); // the stored value back on the slider and in the box
+            Refresh();
         }));
         return Refresh;
     }
@@ -1121,7 +1121,7 @@ internal static class ModsPage
             // a click that lands in the frame the capture ended, or the one after, belongs to that
             // capture; without this the key that bound the setting, or the click that cancelled
             // it, would start a new capture at once
-            if (Time.frameCount - _captureEndFrame <= 1) return; // the capture that just ended
+            if (Time.frameCount - _captureEndFrame <= 1) return;
             CancelCapture();
             _capturing = r.Entry;
             _captureRow = r;
@@ -1139,7 +1139,7 @@ internal static class ModsPage
         // escape never becomes a binding, it ends the capture
         if (Input.GetKeyDown(KeyCode.Escape)) { CancelCapture(); return; }
         // no key down this frame, so the loop over all key codes is skipped
-        if (!Input.anyKeyDown) return; // no key pressed this frame
+        if (!Input.anyKeyDown) return;
 
         foreach (var k in AllKeys)
         {
@@ -1187,7 +1187,7 @@ internal static class ModsPage
             if (Settings.TrySet(e, s)) Changed(r);
             else SetTip(Plugin.Text(Plugin.InvalidText, Texts.Invalid));
             // the box shows the stored text again, also when the typed one was not valid
-            refresh(); // the stored text back in the box
+            refresh();
         }));
         return refresh;
     }
@@ -1241,7 +1241,7 @@ internal static class ModsPage
             {
                 if (Settings.IsDefault(e)) continue;
                 // skipped settings count, so the log tells how many stayed with the host's value
-                if (HostSync.Locked(e)) { skipped++; continue; } // the host decides such a setting
+                if (HostSync.Locked(e)) { skipped++; continue; }
                 Settings.ResetToDefault(e);
                 touched++;
             }
@@ -1286,7 +1286,7 @@ internal static class ModsPage
             TipUnderMouse(mouse);
         }
         // without a gamepad the highlight can only change on a key or a mouse move
-        if (!_gamepad && !moved && !Input.anyKey) return; // no mouse move, no key pressed, no highlight to work out
+        if (!_gamepad && !moved && !Input.anyKey) return;
 
         var selected = _events.currentSelectedGameObject;
         if (selected == null)
@@ -1301,7 +1301,7 @@ internal static class ModsPage
         _lastSelected = selected;
         KeepInView(selected.transform);
         // after a mouse move the tip under the mouse stays, the highlight does not take it over
-        if (!moved) ShowTipOf(selected.transform); // the tip of the highlighted row, the mouse keeps its own
+        if (!moved) ShowTipOf(selected.transform);
     }
 
     /// <summary>the first mod still standing, when nothing at all is highlighted</summary>
@@ -1367,7 +1367,7 @@ internal static class ModsPage
     private static void Changed(Row r)
     {
         // any change in between means the next reset-all click is a first click again
-        _resetArmed = false; // a setting changed meanwhile, the pending reset is no second click at all
+        _resetArmed = false;
         ShowName(r);
         if (r.Section != null) ShowSectionTitle(r.Section);
         ShowModNames();
@@ -1470,7 +1470,7 @@ internal static class ModsPage
         if (button == null) return;
         // a fresh event replaces the copied one, so listeners added at runtime on the source go
         // too; the persistent ones were already switched off by Strip
-        button.onClick = new Button.ButtonClickedEvent(); // of the original, out with the logic
+        button.onClick = new Button.ButtonClickedEvent();
         button.onClick.AddListener((UnityAction)(() =>
         {
             action();
